@@ -1,7 +1,3 @@
-using AlsaLix.Background;
-using AlsaLix.Data;
-using AlsaLix.Enums;
-using AlsaLix.Utils;
 using AlsaLix.ViewModels;
 using System.Net.Http;
 using System.Runtime.CompilerServices;

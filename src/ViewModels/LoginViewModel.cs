@@ -38,7 +38,7 @@ namespace AlsaLix.ViewModels
         public static string returnUri = "http://DirectorySearcher";
         public static string graphApiVersion = "1.6";
 
-        const string graphResourceUri = "https://graph.windows.net";
+        public static string graphResourceUri = "https://graph.windows.net";
         const string listResourceId = "https://tenant.example/TodoListService";
 
         private AuthenticationResult authResult;

@@ -56,7 +56,7 @@ namespace AlsaLix.ViewModels
 
         public static string graphApiVersion = "1.6";
 
-        private const string graphResourceUri = "https://graph.windows.net";
+        public static string graphResourceUri = "https://graph.windows.net";
         #endregion
 
         #region Publics Elements
@@ -85,6 +85,10 @@ namespace AlsaLix.ViewModels
 
         private ObservableCollection<UserItemViewModel> userItems = new ObservableCollection<UserItemViewModel>();
 
+        private ObservableCollection<UserItemViewModel> scores;
+
+        private ObservableCollection<ScoreItemViewModel> lastScores;
+
         public ObservableCollection<UserItemViewModel> Users
         {
 
@@ -97,20 +101,48 @@ namespace AlsaLix.ViewModels
                 if (userItems != value)
                 {
                     userItems = value;
-                    // Only Users raises a change notification when replaced, so the list is always
-                    // swapped for a new collection instead of being edited in place.
+                    // Users, Scores and LastScores raise a change notification when replaced, so
+                    // these lists are swapped for a new collection instead of being edited in place.
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Users"));
                 }
             }
         }
 
-        public ObservableCollection<UserItemViewModel> Scores { get; set; }
+        public ObservableCollection<UserItemViewModel> Scores
+        {
+            get
+            {
+                return scores;
+            }
+            set
+            {
+                if (scores != value)
+                {
+                    scores = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Scores"));
+                }
+            }
+        }
 
         public ObservableCollection<MenuItemViewModel> Menu { get; set; }
 
         public ObservableCollection<EvaluationCriteriaViewModel> Criterias { get; set; }
 
-        public ObservableCollection<ScoreItemViewModel> LastScores { get; set; }
+        public ObservableCollection<ScoreItemViewModel> LastScores
+        {
+            get
+            {
+                return lastScores;
+            }
+            set
+            {
+                if (lastScores != value)
+                {
+                    lastScores = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("LastScores"));
+                }
+            }
+        }
 
         public UserItemViewModel CurrentUser { get; set; }
 
@@ -640,7 +672,7 @@ namespace AlsaLix.ViewModels
             //Limpiar la cache de tokens
             context.TokenCache.Clear();
 
-            await navigationService.Navigate("Logout");
+            await navigationService.Navigate("LogoutPage");
 
         }
 

@@ -1,0 +1,11 @@
+namespace AlsaLix.Classes
+{
+    public class PhraseForDay
+    {
+        #region Propiedades
+
+        public string Description { get; set; }
+
+        #endregion
+    }
+}
