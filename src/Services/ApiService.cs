@@ -36,7 +36,9 @@ namespace AlsaLix.Services
             }
 
             var response = await client.SendAsync(request);
-            if (!response.IsSuccessStatusCode)
+
+            // A refused Response still carries the API's message.
+            if (!response.IsSuccessStatusCode && typeof(T) != typeof(Response))
             {
                 return default(T);
             }

@@ -24,8 +24,7 @@ namespace AlsaLix.Services
 
         public DataAccess()
         {
-            var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             connection = new SQLiteConnection(Path.Combine(folder, "AlsaLix.db3"));
             connection.CreateTable<UserRequest>();
             connection.CreateTable<TokenService>();
