@@ -395,7 +395,7 @@ namespace AlsaLix.ViewModels
                             if(usersCache.Count != users.Count - 1)
                             {
                                 //Apartir de la segunda ocacion se ordena la lista
-                                usersCache = users.Where(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper()).OrderBy(u => u.FullName).ToList<User>();
+                                usersCache = users.Where(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper() && !u.JobTitle.Contains("Role is undefined")).OrderBy(u => u.FullName).ToList<User>();
                             }
                         }
                     }
