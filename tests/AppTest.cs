@@ -26,7 +26,7 @@ namespace AlsaLix.Tests
 
         protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "alsalix-" + Guid.NewGuid());
         protected readonly TextScreen Screen;
-        readonly WebApplication server;
+        protected readonly WebApplication server;
 
         protected AppTest(int tokenLifetime = 3600)
         {

@@ -58,6 +58,13 @@ namespace AlsaLix.Tests
             var admin = new AdminItemViewModel { ScorerId = Main.UserLoged.UserId, AssistantId = Luis };
             FormsPlatform.Ui.Invoke(() => admin.SendGoalCommand.Execute(null));
             Alerted("Advertencia: No puedes evaluarte tu mismo, FUCK YOU");
+
+            // A post that fails shows the error and ends the busy state.
+            Screen.Run("type texto Cubrió el turno");
+            server.StopAsync().GetAwaiter().GetResult();
+            Screen.Run("tap icono_anota");
+            Assert.Contains(Screen.Alerts, alert => alert.StartsWith("Error: "));
+            Assert.DoesNotContain("(cargando...)", Screen.Render());
         }
 
         [Fact]
@@ -87,6 +94,16 @@ namespace AlsaLix.Tests
             Assert.Equal("Role is undefined", users.Single(u => u.FullName == "Sofía Castro").JobTitle);
             Assert.DoesNotContain(Main.Users, u => u.FullName == "Sofía Castro");
 
+            // The same directory again keeps the colleagues and their photos; an empty list is filled again.
+            Shows("[imagen foto] | Carlos Mendoza");
+            Screen.WaitSettled();
+            FormsPlatform.Ui.Invoke(() => Main.LoadUsers(users, false));
+            Assert.NotNull(Main.Users.Single(u => u.FullName == "Carlos Mendoza").ImageSource);
+            FormsPlatform.Ui.Invoke(() => Main.LoadUsers(users.Where(u => u.FullName == "Ana Gómez" || u.FullName == "Sofía Castro").ToList(), false));
+            Assert.Empty(Main.Users);
+            FormsPlatform.Ui.Invoke(() => Main.LoadUsers(users, false));
+            Assert.Equal(5, Main.Users.Count);
+
             var api = auth.Authenticate(LoginViewModel.authority, "https://tenant.example/TodoListService", LoginViewModel.clientId, LoginViewModel.returnUri).Result;
             var refused = new GraphService().GetAllUsers(LoginViewModel.graphResourceUri, api, "1.6").Result;
             Assert.False(string.IsNullOrEmpty(refused.Single().Error));
@@ -99,6 +116,14 @@ namespace AlsaLix.Tests
             Shows("[imagen foto] | Carlos Mendoza");
             Shows("[imagen ic_users.png] | Luis Herrera");
             Assert.True(File.Exists(Path.Combine(DataFolder, Carlos + ".jpg")));
+
+            // Typing in the search and clearing it while the photos load does not stop them.
+            const string Maria = "7633BD38-E528-43C2-9809-B05C764C6EA0";
+            Shows("[imagen foto] | María Torres");
+            Screen.WaitSettled();
+            FormsPlatform.Ui.Invoke(() => { Main.LoadImages(); Main.UserFilter = "m"; Main.UserFilter = ""; });
+            Shows("[imagen " + Maria + ".jpg] | María Torres");
+            Assert.DoesNotContain(Screen.Alerts, alert => alert.StartsWith("Error: "));
 
             Menu("Cerrar sesión");
             SignIn("ana.gomez@tenant.example");

@@ -161,6 +161,7 @@ namespace AlsaLix.Tests
             Assert.Equal(0, TokenCache.DefaultShared.Count);
 
             SignIn("carlos.mendoza@tenant.example");
+            Assert.DoesNotContain("Carlos Mendoza", Shows("Ana Gómez"));
             FormsPlatform.Ui.Invoke(() => Main.SingOutCommand.Execute(null));
             Shows("== AlsaLix ==");
             Assert.Equal(0, TokenCache.DefaultShared.Count);

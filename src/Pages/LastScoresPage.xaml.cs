@@ -80,7 +80,7 @@ namespace AlsaLix.Pages
                 }
                 else
                 {
-                    // On a null or empty result only this branch clears the busy flag; when scores
+                    // On a null or empty result this branch clears the busy flag; when scores
                     // arrive, clearing it is left to LastUserScores.
                     Status.IsVisible = true;
                     mainviewModel.IsRunningScore = false;
@@ -89,9 +89,9 @@ namespace AlsaLix.Pages
             }
             catch (Exception ex)
             {
-                // The error is shown to the user first, then rethrown to the caller.
+                // The error is shown to the user and the busy overlay is cleared.
                 await dialogService.ShowMessage("Error", ex.Message);
-                throw;
+                mainviewModel.IsRunningScore = false;
             }
            
         }

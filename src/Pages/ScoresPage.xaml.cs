@@ -117,7 +117,6 @@ namespace AlsaLix.Pages
             catch (Exception ex)
             {
                 await dialogService.ShowMessage("Error", ex.Message);
-                throw;
             }
         }
         #endregion

@@ -292,7 +292,7 @@ namespace AlsaLix.ViewModels
             catch (Exception e)
             {
                 await dialogService.ShowMessage("Error", e.Message);
-                throw e;
+                IsRunning = false;
             }
         }
 
@@ -367,7 +367,7 @@ namespace AlsaLix.ViewModels
             catch (Exception e)
             {
                 await dialogService.ShowMessage("Error", e.Message);
-                throw e;
+                IsRunning = false;
             }
         }
 
@@ -517,6 +517,7 @@ namespace AlsaLix.ViewModels
                 if (!response.IsSuccess)
                 {
                     await dialogService.ShowMessage("Error", response.Message);
+                    IsRunning = false;
                     return;
                 }
 
@@ -527,7 +528,7 @@ namespace AlsaLix.ViewModels
             catch (Exception e)
             {
                 await dialogService.ShowMessage("Error", e.Message);
-                throw e;
+                IsRunning = false;
             }
         }
 

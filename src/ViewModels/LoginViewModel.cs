@@ -164,6 +164,7 @@ namespace AlsaLix.ViewModels
                     //verifico que regrese el access token del servicio
                     if (this.authResultService == null)
                     {
+                        IsRunning = false;
                         return;
                     }
 
@@ -217,6 +218,8 @@ namespace AlsaLix.ViewModels
 
                         if (!response.IsSuccess)
                         {
+                            await dialogService.ShowMessage("Error", response.Message);
+                            IsRunning = false;
                             return;
                         }
 
@@ -305,6 +308,7 @@ namespace AlsaLix.ViewModels
 
                     if (listusers == null)
                     {
+                        IsRunning = false;
                         return;
                     }
 

@@ -380,19 +380,19 @@ namespace AlsaLix.ViewModels
                     }
 
                     //Obtener cache de la lista
-                    if (usersCache == null)
+                    if (usersCache == null || usersCache.Count == 0)
                     {
                         usersCache = new List<User>();
                         usersCache = users.Where(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper() && !u.JobTitle.Contains("Role is undefined")).OrderBy(u => u.FullName).ToList<User>();
                     }
                     else
                     {
-                        // The cache is rebuilt only when its size differs from the input minus the
-                        // signed-in user. For example, 50 users against a cache of 49 keeps the
-                        // cache and its photos.
+                        // The cache is rebuilt only when its size differs from the colleagues of the
+                        // input (without the signed-in user and undefined roles), or when it holds
+                        // the signed-in user. Otherwise it keeps the cache and its photos.
                         if (usersCache.Count > 0)
                         {
-                            if(usersCache.Count != users.Count - 1)
+                            if(usersCache.Count != users.Count(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper() && !u.JobTitle.Contains("Role is undefined")) || usersCache.Any(u => u.Id.ToUpper() == UserLoged.UserId.ToUpper()))
                             {
                                 //Apartir de la segunda ocacion se ordena la lista
                                 usersCache = users.Where(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper() && !u.JobTitle.Contains("Role is undefined")).OrderBy(u => u.FullName).ToList<User>();
@@ -551,7 +551,8 @@ namespace AlsaLix.ViewModels
 
                 if (Users.Count > 0)
                 {
-                    foreach (var user in Users)
+                    // A copy is walked, so a list rebuilt meanwhile does not stop the loop.
+                    foreach (var user in Users.ToList())
                     {
                         // Yields between users so the UI can update while photos load.
                         await Task.Delay(1);
