@@ -1,7 +1,5 @@
 using System;
 
-using AlsaLix.ViewModels;
-
 namespace AlsaLix.Services
 {
     public class ValidationService
@@ -30,15 +28,10 @@ namespace AlsaLix.Services
         public bool ValidationToken() {
 
             //Take Current Time
-            var viewModel = MainViewModel.GetInstance();
             // Local time is used, so the stored ExpiresOn has to be in local time for the
             // comparison to hold.
             DateTime currentTime = DateTime.Now;
-            bool flag = true;
-            //Generate the Token class with the Expiration Date
-            var emptytoken = new Classes.TokenService();
-            emptytoken.AccessToken = viewModel.Token;
-            emptytoken.ExpiresOn = viewModel.ExpirationDate;
+            bool isValid = true;
 
             //Read the Token in the Datatable
             var token = dataService.GetToken();
@@ -49,11 +42,11 @@ namespace AlsaLix.Services
             {
 
                 // A token whose expiry equals the current time counts as expired.
-                flag = false;
+                isValid = false;
 
             }
 
-            return flag;
+            return isValid;
         }
 
         #endregion
