@@ -141,7 +141,7 @@ namespace AlsaLix.Services
             {
                 // The returned value is ignored because GetNextUsers appends each further page
                 // into the shared results list.
-                var some = await GetNextUsers(graphResourceUri, authResult, skiptoken, graphApiVersion);
+                await GetNextUsers(graphResourceUri, authResult, skiptoken, graphApiVersion);
             }
 
             // Cleared so that a later call on this instance does not start from a stale token.
@@ -175,7 +175,6 @@ namespace AlsaLix.Services
                     //Obtain the byte array of the image from the response
                     byte[] content = await response.Content.ReadAsByteArrayAsync();
                     //After the bytes array is obtained we generate the image
-                    MemoryStream ms = new MemoryStream(content);
                     // The factory makes a fresh stream over the same bytes each time, so the
                     // source can be read more than once.
                     image.Source = ImageSource.FromStream(() => new MemoryStream(content));
@@ -222,7 +221,6 @@ namespace AlsaLix.Services
                     //Obtain the byte array of the image from the response
                     byte[] content = await response.Content.ReadAsByteArrayAsync();
                     //After the bytes array is obtained we generate the image
-                    MemoryStream ms = new MemoryStream(content);
                     image.Source = ImageSource.FromStream(() => new MemoryStream(content));
                     //Store at the phone the bytes array to be used in the future
                     DependencyService.Get<IFileUtility>().SaveFile(objectId, content);
@@ -342,7 +340,7 @@ namespace AlsaLix.Services
             if (!String.IsNullOrEmpty(skiptoken))
             {
                 // Recursion depth grows by one with each page of the directory.
-                var some = await GetNextUsers(graphResourceUri, authResult, skiptoken, graphApiVersion);
+                await GetNextUsers(graphResourceUri, authResult, skiptoken, graphApiVersion);
             }
 
             skiptoken = string.Empty;
