@@ -124,8 +124,6 @@ namespace AlsaLix.ViewModels
         {
             try
             {
-                DateTime endDate = DateTime.Now;
-
                 if (!CrossConnectivity.Current.IsConnected)
                 {
                     await dialogService.ShowMessage("Error", "Conexión a internet no disponible");
