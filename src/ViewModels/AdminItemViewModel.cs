@@ -230,7 +230,6 @@ namespace AlsaLix.ViewModels
             try
             {
                 MainViewModel mainViewModel = MainViewModel.GetInstance();
-                DateTime endDate = DateTime.Now;
 
                 // Connectivity is checked before IsRunning is set, so this exit leaves the busy
                 // indicator untouched.
@@ -313,7 +312,6 @@ namespace AlsaLix.ViewModels
             try
             {
                 MainViewModel mainViewModel = MainViewModel.GetInstance();
-                DateTime endDate = DateTime.Now;
 
                 if (!CrossConnectivity.Current.IsConnected)
                 {
@@ -468,24 +466,24 @@ namespace AlsaLix.ViewModels
                 // If ScorerId is not in Users, an empty UserRequest is sent rather than null. The
                 // assistant below is handled the same way.
                 UserRequest userScorer = new UserRequest();
-                var userScorers = Users.Where(u => u.Id == ScorerId).FirstOrDefault();
-                if (userScorers != null)
+                var scorerItem = Users.Where(u => u.Id == ScorerId).FirstOrDefault();
+                if (scorerItem != null)
                 {
                     userScorer.UserId = ScorerId;
-                    userScorer.DisplayName = userScorers.FullName;
-                    userScorer.Email = userScorers.Email;
+                    userScorer.DisplayName = scorerItem.FullName;
+                    userScorer.Email = scorerItem.Email;
                     // Both users are sent as guest_account, with RegistrationDatetime in UTC.
                     userScorer.RolType = "guest_account";
                     userScorer.RegistrationDatetime = DateTime.UtcNow;
                 }
 
                 UserRequest userAssistant = new UserRequest();
-                var userAssistants = Users.Where(u => u.Id == AssistantId).FirstOrDefault();
-                if (userAssistants != null)
+                var assistantItem = Users.Where(u => u.Id == AssistantId).FirstOrDefault();
+                if (assistantItem != null)
                 {
                     userAssistant.UserId = AssistantId;
-                    userAssistant.DisplayName = userAssistants.FullName;
-                    userAssistant.Email = userAssistants.Email;
+                    userAssistant.DisplayName = assistantItem.FullName;
+                    userAssistant.Email = assistantItem.Email;
                     userAssistant.RolType = "guest_account";
                     userAssistant.RegistrationDatetime = DateTime.UtcNow;
                 }
