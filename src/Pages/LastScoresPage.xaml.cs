@@ -56,8 +56,7 @@ namespace AlsaLix.Pages
                     return;
                 }
 
-                var valToken = validationService.ValidationToken ();
-                if ( !valToken )
+                if (!validationService.ValidationToken())
                 {
                     await dialogService.ShowMessage("Token", "Su sesión ha expirado");
                     // The one-second pause leaves the expiry notice in view before the logout page
@@ -72,11 +71,11 @@ namespace AlsaLix.Pages
 
                 // The busy flag is set before the request so the overlay, bound to IsRunningScore
                 // in the page markup, covers the list while it loads.
-                List<LastScores> LastScores = await apiService.GetLastScores<LastScores>("Scores", "GetLastScores", userId, _token);
+                List<LastScores> lastScores = await apiService.GetLastScores<LastScores>("Scores", "GetLastScores", userId, _token);
 
-                if (LastScores != null && LastScores.Count > 0)
+                if (lastScores != null && lastScores.Count > 0)
                 {
-                    mainviewModel.LastUserScores(LastScores);
+                    mainviewModel.LastUserScores(lastScores);
                 }
                 else
                 {

@@ -73,20 +73,18 @@ namespace AlsaLix.Pages
                     await navigationService.Navigate("LogoutPage");
                     return;
                 }
-                var res = await apiService.GetTempScores<ScoreMonth>("Scores", "GetTempScores", _token);
-                List<ScoreMonth> monthscores = res;
+                List<ScoreMonth> monthscores = await apiService.GetTempScores<ScoreMonth>("Scores", "GetTempScores", _token);
 
                 // A null or empty result shows the "no records" notice instead of the list.
                 if (monthscores != null && monthscores.Count > 0)
                 {
-                    var myList = new List<UserItemViewModel>();
+                    var scorers = new List<UserItemViewModel>();
                     // Sorting by full name gives the alphabetical order of the rows.
                     foreach (var score in monthscores.OrderBy(s => s.FullName))
                     {
-                        ImageSource image = null;
                         // Takes the photo of the first loaded user whose Id matches the scorer, or
                         // null when none matches.
-                        image = mainviewModel.Users.Where(u => u.Id == score.Id).Select(i => i.ImageSource).FirstOrDefault();
+                        ImageSource image = mainviewModel.Users.Where(u => u.Id == score.Id).Select(i => i.ImageSource).FirstOrDefault();
                         if (image == null && score.Id == mainviewModel.UserLoged.UserId)
                         {
                             image = mainviewModel.UserLoged.ImageSource;//si el usuario actual administra main no ha cargado users
@@ -97,7 +95,7 @@ namespace AlsaLix.Pages
                             // an image.
                             image = ImageSource.FromFile("ic_users.png");
                         }
-                        myList.Add(new UserItemViewModel
+                        scorers.Add(new UserItemViewModel
                         {
                             FullName = score.FullName,
                             Id = score.Id,
@@ -106,7 +104,7 @@ namespace AlsaLix.Pages
                     }
                     // The list is built first and assigned once, so the view gets one whole new
                     // collection instead of item-by-item changes.
-                    mainviewModel.Scores = new ObservableCollection<UserItemViewModel>(myList);
+                    mainviewModel.Scores = new ObservableCollection<UserItemViewModel>(scorers);
 
                 }
                 else
