@@ -382,7 +382,6 @@ namespace AlsaLix.ViewModels
                     //Obtener cache de la lista
                     if (usersCache == null || usersCache.Count == 0)
                     {
-                        usersCache = new List<User>();
                         usersCache = users.Where(u => u.Id.ToUpper() != UserLoged.UserId.ToUpper() && !u.JobTitle.Contains("Role is undefined")).OrderBy(u => u.FullName).ToList<User>();
                     }
                     else
