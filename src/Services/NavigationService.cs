@@ -116,10 +116,10 @@ namespace AlsaLix.Services
             var viewModel = MainViewModel.GetInstance();
 
             //Save the principal variable values that will be load from ViewModel in the future
-            viewModel.GetAuthority(authority);
+            viewModel.SetAuthority(authority);
             // Two authentication results are kept, one for the service and one for the signed-in
             // user.
-            viewModel.GetAuthentication(authResultService, authResult);
+            viewModel.SetAuthentication(authResultService, authResult);
 
             //Load User and all the users
             viewModel.LoadUser(userLoged);

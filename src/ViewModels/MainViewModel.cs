@@ -506,13 +506,13 @@ namespace AlsaLix.ViewModels
         }
 
         //Pasar el authority de la pagina de login para ser usado en las demas páginas
-        public void GetAuthority(string authority)
+        public void SetAuthority(string authority)
         {
             _authority = authority;
         }
 
         //Obtener los tokens generados por el login
-        public void GetAuthentication(AuthenticationResult authenticationResult, AuthenticationResult authResult)
+        public void SetAuthentication(AuthenticationResult authenticationResult, AuthenticationResult authResult)
         {
             this.authResultService = authenticationResult;
             this.authResult = authResult;
@@ -663,7 +663,7 @@ namespace AlsaLix.ViewModels
         }
 
         /// <summary>
-        /// Uses the authority passed to GetAuthority, which must be set before signing out.
+        /// Uses the authority passed to SetAuthority, which must be set before signing out.
         /// </summary>
         async void SingOut()
         {
