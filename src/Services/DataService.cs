@@ -108,10 +108,10 @@ namespace AlsaLix.Services
             {
                 using (var conn = new DataAccess())
                 {
-                    var oldUser = conn.First<TokenService>(false);
-                    if (oldUser != null)
+                    var oldToken = conn.First<TokenService>(false);
+                    if (oldToken != null)
                     {
-                        conn.Delete(oldUser);
+                        conn.Delete(oldToken);
                     }
                     conn.Insert(token);
                 }
